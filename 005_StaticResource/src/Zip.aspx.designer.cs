@@ -1,0 +1,7 @@
+namespace StaticResource
+{
+    public partial class Zip
+    {
+        protected global::System.Web.UI.WebControls.Literal litTree;
+    }
+}

@@ -1,0 +1,7 @@
+namespace StaticResource.testPage
+{
+    public partial class test
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
