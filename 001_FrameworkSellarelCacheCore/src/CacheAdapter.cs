@@ -20,14 +20,13 @@ namespace Framework.Sellarel.Cache.Core
         public static ICacheManager GetContainer(string regionName, string cacheProviderName = "")
         {
             // The provider name is appended to the "Framework.Sellarel.Cache." namespace, so a
-            // config value of "LocalCacheManager" resolves to
-            // "Framework.Sellarel.Cache.LocalCacheManager"; a name passed in overrides the
+            // config value of "Core.LocalCacheManager" resolves to
+            // "Framework.Sellarel.Cache.Core.LocalCacheManager"; a name passed in overrides the
             // configured one only when it is not blank.
             var typeName = string.Format("Framework.Sellarel.Cache.{0}", string.IsNullOrWhiteSpace(cacheProviderName) ? ConfigurationSectionHandler<CacheSettings>.Settings.CacheProviderName : cacheProviderName);
             Type type = Type.GetType(typeName);
-            // Activator.CreateInstance uses the parameterless constructor, so regionName is never
-            // passed to the created manager.
-            return (ICacheManager)Activator.CreateInstance(type);
+            // The managers take the region name in their only constructor.
+            return (ICacheManager)Activator.CreateInstance(type, regionName);
         }
         #endregion
     }

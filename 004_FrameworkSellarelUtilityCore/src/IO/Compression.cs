@@ -62,6 +62,9 @@ namespace Framework.Sellarel.Utility.Core.IO
             byte[] temp = new byte[bufferSize];
             int count = 0;
             StringBuilder sb = new StringBuilder();
+            // The decoder keeps a multi-byte UTF-8 character that is split across two reads.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] chars = new char[bufferSize];
 
             using (MemoryStream ms = new MemoryStream(compressedBytes))
             {
@@ -69,9 +72,7 @@ namespace Framework.Sellarel.Utility.Core.IO
                 {
                     while ((count = decompressedStream.Read(temp, 0, temp.Length)) > 0)
                     {
-                        // Decoding each 4096-byte chunk on its own can split a multi-byte UTF-8
-                        // character across two reads.
-                        sb.Append(Encoding.UTF8.GetString(temp, 0, count));
+                        sb.Append(chars, 0, decoder.GetChars(temp, 0, count, chars, 0));
                     }
                     decompressedStream.Close();
                     // Empty input gives null here, and ToObject then throws instead of returning
