@@ -37,7 +37,7 @@ namespace StaticResource
         private void SaveJs(string str, string filePath)
         {
             filePath = GetScriptPath(filePath);
-            var newPath = filePath.Split('\\');
+            var newPath = filePath.Split(Path.DirectorySeparatorChar);
             var newFold = filePath.Replace(newPath[newPath.Length - 1], "");
             if (!Directory.Exists(newFold))
                 Directory.CreateDirectory(newFold);

@@ -48,7 +48,7 @@ namespace StaticResource
         }
         private String GetShortName(String path)
         {
-            String[] arr = path.Split('\\');
+            String[] arr = path.Split(Path.DirectorySeparatorChar);
             if (arr != null && arr.Length > 0)
                 return arr[arr.Length - 1];
             return String.Empty;

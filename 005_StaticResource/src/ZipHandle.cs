@@ -9,11 +9,11 @@ namespace StaticResource
 {
     public class ZipHandle : IHttpHandler
     {
-        const string min = @"js\min";
-        const string minM = @"js\min-merge";
+        static readonly string min = Path.Combine("js", "min");
+        static readonly string minM = Path.Combine("js", "min-merge");
 
-        const string src = @"js\src";
-        const string srcM = @"js\src-merge";
+        static readonly string src = Path.Combine("js", "src");
+        static readonly string srcM = Path.Combine("js", "src-merge");
 
         private Encoding encode = System.Text.Encoding.UTF8;
         private string itemInfoTemplate = "{{name:\"{0}\",osize:{1},tsize:{2}}},";
@@ -70,7 +70,7 @@ namespace StaticResource
         private void SaveJs(string str, string filePath)
         {
             filePath = GetScriptPath(filePath);
-            var newPath = filePath.Split('\\');
+            var newPath = filePath.Split(Path.DirectorySeparatorChar);
             var newFold = filePath.Replace(newPath[newPath.Length - 1], "");
             if (!Directory.Exists(newFold))
                 Directory.CreateDirectory(newFold);

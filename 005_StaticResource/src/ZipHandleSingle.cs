@@ -12,11 +12,11 @@ namespace StaticResource
 {
     public class ZipHandleSingle : IHttpHandler
     {
-        const string min = @"js\min";
-        const string minM = @"js\min-merge";
+        static readonly string min = Path.Combine("js", "min");
+        static readonly string minM = Path.Combine("js", "min-merge");
 
-        const string src = @"js\src";
-        const string srcM = @"js\src-merge";
+        static readonly string src = Path.Combine("js", "src");
+        static readonly string srcM = Path.Combine("js", "src-merge");
         private Encoding encode = System.Text.Encoding.UTF8;
 
         String ERROR = String.Empty;
@@ -60,7 +60,7 @@ namespace StaticResource
         {
             filePath = GetScriptPath(filePath);
             //创建文件夹
-            var newPath = filePath.Split('\\');
+            var newPath = filePath.Split(Path.DirectorySeparatorChar);
             var newFold = filePath.Replace(newPath[newPath.Length - 1], "");
             if (!Directory.Exists(newFold))
                 Directory.CreateDirectory(newFold);
