@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -106,16 +107,20 @@ namespace Framework.Sellarel.Tests
         }
 
         [Fact]
-        public void GroupsHoldAtMostQueueLimitEntries()
+        public void GroupsFollowQueueLimitAndLogGroupCount()
         {
             for (int i = 0; i < 5; i++)
             {
                 Logger.CreateLogger().Event("Area", "Group", "group" + i);
             }
-            List<JArray> groups = receiver.ReceiveUntil(e => (string)e["Content"] == "group4");
+            List<JArray> groups = receiver.ReceiveUntil(e => (string)e["Content"] == "group0");
+            Stopwatch watch = Stopwatch.StartNew();
+            groups.AddRange(receiver.ReceiveUntil(e => (string)e["Content"] == "group4"));
             Assert.Equal(5, groups.Sum(g => g.Count(e => ((string)e["Content"]).StartsWith("group"))));
             Assert.All(groups, g => Assert.InRange(g.Count, 1, 2));
             Assert.Contains(groups, g => g.Count == 2);
+            // Two groups of two leave per interval, so the fifth entry waits for a second one.
+            Assert.True(watch.ElapsedMilliseconds >= 400, watch.ElapsedMilliseconds.ToString());
         }
 
         [Fact]
