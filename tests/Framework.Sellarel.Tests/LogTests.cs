@@ -29,11 +29,18 @@ namespace Framework.Sellarel.Tests
             listener.Start();
             new Thread(() =>
             {
-                while (listener.IsListening)
+                try
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    groups.Add(Compression.GZipDecompress<JArray>(context.Request.InputStream));
-                    context.Response.Close();
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        groups.Add(Compression.GZipDecompress<JArray>(context.Request.InputStream));
+                        context.Response.Close();
+                    }
+                }
+                catch (HttpListenerException)
+                {
+                    // GetContext throws once Dispose closes the listener.
                 }
             }) { IsBackground = true }.Start();
         }
