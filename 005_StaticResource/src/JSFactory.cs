@@ -46,7 +46,7 @@ namespace StaticResource
             var fold = context.Request["fold"] == null ? "min" : context.Request["fold"].ToString();
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("{0}/{1}/{2}.js", jsFactoryFold, fold, fileName.Replace("/", "-").Replace(".js", ""));
-            StreamWriter sw = new StreamWriter(GetScriptPath(context.Server.MapPath(builder.ToString())), true, Encoding.UTF8);
+            StreamWriter sw = new StreamWriter(GetScriptPath(context.Server.MapPath(builder.ToString())), false, Encoding.UTF8);
             sw.Write(str);
             sw.Flush();
             sw.Close();

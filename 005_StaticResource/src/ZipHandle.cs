@@ -30,9 +30,9 @@ namespace StaticResource
         }
         private void GetHandle(HttpContext context)
         {
-            target = String.IsNullOrEmpty(context.Request["target"]) ? min : context.Request["target"];
-            origin = String.IsNullOrEmpty(context.Request["origin"]) ? src : context.Request["origin"];
-            filePaths = Directory.GetFiles(context.Server.MapPath(origin), "*.js", System.IO.SearchOption.AllDirectories);
+            target = context.Server.MapPath(String.IsNullOrEmpty(context.Request["target"]) ? min : context.Request["target"]);
+            origin = context.Server.MapPath(String.IsNullOrEmpty(context.Request["origin"]) ? src : context.Request["origin"]);
+            filePaths = Directory.GetFiles(origin, "*.js", System.IO.SearchOption.AllDirectories);
         }
 
         private String target;
@@ -53,7 +53,7 @@ namespace StaticResource
                         JavaScriptCompressor jsCompressor = new JavaScriptCompressor(strJscript, false, encode, System.Globalization.CultureInfo.CurrentCulture);
                         var cJs = jsCompressor.Compress(false, true, true, int.MaxValue);
                         SaveJs(cJs, (filePaths[i]).Replace(origin, target));
-                        detailBuilder.AppendFormat(itemInfoTemplate, filePaths[i], strJscript.Length, cJs.Length);
+                        detailBuilder.AppendFormat(itemInfoTemplate, HttpUtility.JavaScriptStringEncode(filePaths[i]), strJscript.Length, cJs.Length);
                         successNo++;
                     }
                     catch (Exception ex)
@@ -94,7 +94,7 @@ namespace StaticResource
             error.Append("[");
             foreach (var str in errorList)
             {
-                error.AppendFormat("{0},",str);
+                error.AppendFormat("{0},", HttpUtility.JavaScriptStringEncode(str, true));
             }
             if (error[error.Length - 1] == ',')
                 error.Remove(error.Length - 1, 1);

@@ -25,7 +25,7 @@ namespace StaticResource
         {
             if (context.Request["filePath"] != null)
             {
-                var filePath = context.Request["filePath"].ToString();
+                var filePath = context.Request["filePath"].ToString().Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
                 var targetPath = filePath.Replace(src, min).Replace(srcM, minM);
                 if (context.Request["mode"] != null)
                 {

@@ -1,8 +1,10 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Framework.Sellarel.Tests
@@ -58,12 +60,15 @@ namespace Framework.Sellarel.Tests
         public void ZipHandleCompressesEverySourceIntoMinAndReportsErrors()
         {
             File.WriteAllText(Path.Combine(source, "broken.js"), "function (");
-            string report = Get("ZipHandle.ashx");
-            Assert.Contains("name:\"" + Path.Combine(source, "a.js") + "\",osize:" + Script.Length + ",tsize:", report);
-            Assert.Contains("error:[Expected identifier", report);
+            JObject report = JObject.Parse(Get("ZipHandle.ashx"));
+            JToken a = report["detail"].Single(d => (string)d["name"] == Path.Combine(source, "a.js"));
+            Assert.Equal(Script.Length, (int)a["osize"]);
+            Assert.Contains(report["error"], e => ((string)e).StartsWith("Expected identifier"));
             Assert.Equal("function add(first,second){var total=first+second;return total}", File.ReadAllText(Path.Combine(minFolder, "a.js")));
             Assert.True(File.Exists(Path.Combine(minFolder, "b.js")));
             Assert.False(File.Exists(Path.Combine(minFolder, "broken.js")));
+            Assert.Equal(Script, File.ReadAllText(Path.Combine(source, "a.js")));
+            Get("ZipHandle.ashx?origin=~/js/src/" + folder + "&target=~/js/min/" + folder);
             Assert.Equal(Script, File.ReadAllText(Path.Combine(source, "a.js")));
         }
 
@@ -88,10 +93,11 @@ namespace Framework.Sellarel.Tests
         }
 
         [Fact]
-        public void JSFactoryReturnsAndSavesTheMergedSources()
+        public void JSFactoryReturnsAndSavesTheMergedSourcesOnceForARepeatedRequest()
         {
             string src = "js/src/" + folder + "/a.js,js/src/" + folder + "/b.js";
             Assert.Equal(Script + "var b = 'b';\n", Get("JSFactory.ashx?src=" + src));
+            Get("JSFactory.ashx?src=" + src);
             string saved = Path.Combine(root, "JsFactory", "min", src.Replace("/", "-").Replace(".js", "") + ".js");
             Assert.Equal(Script + "var b = 'b';\n", File.ReadAllText(saved));
             File.Delete(saved);
