@@ -64,9 +64,10 @@ namespace Framework.Sellarel.Cache.Core
 
         public T Get<T>(string key)
         {
-            // A missing key gives null, which Convert.ChangeType turns into an exception for value
-            // types.
-            return (T)Convert.ChangeType(cache.Get(MergeKey(key)), typeof(T));
+            // A missing key gives default(T); a value that already is a T is returned as it is, and
+            // any other is converted.
+            object value = cache.Get(MergeKey(key));
+            return value == null ? default(T) : value is T ? (T)value : (T)Convert.ChangeType(value, typeof(T));
         }
 
         public bool HasKey(string key)

@@ -8,13 +8,14 @@ namespace Framework.Sellarel.Cache.Memcached
 {
     public class MemcachedCacheManager : ICacheManager
     {
-        private IMemcachedClient memcachedClient;
+        // One client for every manager in the process, so creating a manager per region or per
+        // request opens no further connections.
+        private static readonly IMemcachedClient memcachedClient = new MemcachedClient();
 
 
         public MemcachedCacheManager(string bucket)
         {
             this.RegionName = bucket;
-            this.memcachedClient = new MemcachedClient();
         }
 
         public string RegionName { get; private set; }

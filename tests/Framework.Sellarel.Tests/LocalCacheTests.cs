@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Framework.Sellarel.Cache.Core;
@@ -20,6 +21,9 @@ namespace Framework.Sellarel.Tests
             Assert.False(cache.HasKey("name"));
             Assert.True(cache.HasKey("count"));
             Assert.Null(cache.Get<string>("missing"));
+            Assert.Equal(0, cache.Get<int>("missing"));
+            cache.Set("list", new List<int> { 1 });
+            Assert.Equal(new[] { 1 }, cache.Get<IList<int>>("list"));
         }
 
         [Fact]
