@@ -51,9 +51,9 @@ namespace Framework.Sellarel.Log.Client
         /// <param name="content"></param>
         public void Debug(string className, string methodName, dynamic content)
         {
-            // Primitives and strings are logged as their ToString text, everything else as JSON; a
-            // null content throws here because GetType is called on it.
-            WriteAppLog(LogLevelTypeEnum.Debug, className, methodName, (content.GetType().IsPrimitive || content.GetType() == typeof(string)) ? content.ToString() : JsonConvert.SerializeObject(content));
+            // Primitives and strings are logged as their ToString text, everything else, null
+            // included, as JSON.
+            WriteAppLog(LogLevelTypeEnum.Debug, className, methodName, ((object)content != null && (content.GetType().IsPrimitive || content.GetType() == typeof(string))) ? content.ToString() : JsonConvert.SerializeObject(content));
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Framework.Sellarel.Log.Client
         /// <param name="content">内容</param>
         public void Info(string area, string title, dynamic content)
         {
-            WriteAppLog(LogLevelTypeEnum.Info, area, title, (content.GetType().IsPrimitive || content.GetType() == typeof(string)) ? content.ToString() : JsonConvert.SerializeObject(content));
+            WriteAppLog(LogLevelTypeEnum.Info, area, title, ((object)content != null && (content.GetType().IsPrimitive || content.GetType() == typeof(string))) ? content.ToString() : JsonConvert.SerializeObject(content));
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Framework.Sellarel.Log.Client
         /// <param name="content">内容</param>
         public void Event(string area, string title, dynamic content)
         {
-            WriteAppLog(LogLevelTypeEnum.Event, area, title, (content.GetType().IsPrimitive || content.GetType() == typeof(string)) ? content.ToString() : JsonConvert.SerializeObject(content));
+            WriteAppLog(LogLevelTypeEnum.Event, area, title, ((object)content != null && (content.GetType().IsPrimitive || content.GetType() == typeof(string))) ? content.ToString() : JsonConvert.SerializeObject(content));
         }
 
         /// <summary>

@@ -79,9 +79,10 @@ namespace Framework.Sellarel.Tests
         }
 
         [Fact]
-        public void InfoKeepsTextAndDebugWritesAnObjectAsJson()
+        public void InfoKeepsTextAndDebugWritesAnObjectOrNullAsJson()
         {
             Logger.CreateLogger().Info("Area", "Title", "信息文本");
+            Logger.CreateLogger().Debug("Some.Class", "Null", null);
             Logger.CreateLogger().Debug("Some.Class", "Method", new { Id = 5 });
             List<JToken> entries = receiver.ReceiveUntil(e => (string)e["Content"] == "{\"Id\":5}").SelectMany(g => g).ToList();
             JToken info = entries.Single(e => (string)e["Content"] == "信息文本"), debug = entries.Last();
@@ -91,6 +92,7 @@ namespace Framework.Sellarel.Tests
             Assert.Equal("Title", (string)info["MethodName"]);
             Assert.False(string.IsNullOrEmpty((string)info["Ip"]));
             DateTime.ParseExact((string)info["CreatedDate"], "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            Assert.Equal("null", (string)entries.Single(e => (string)e["MethodName"] == "Null")["Content"]);
             Assert.Equal((int)LogLevelTypeEnum.Debug, (int)debug["Level"]);
             Assert.Equal("Some.Class", (string)debug["ClassName"]);
             Assert.Equal("Method", (string)debug["MethodName"]);
