@@ -75,10 +75,9 @@ namespace Framework.Sellarel.Utility.Core.IO
                         sb.Append(chars, 0, decoder.GetChars(temp, 0, count, chars, 0));
                     }
                     decompressedStream.Close();
-                    // Empty input gives null here, and ToObject then throws instead of returning
-                    // default.
+                    // Empty content or a compressed null gives null here, which leaves default(T).
                     dynamic jsonData = JsonConvert.DeserializeObject(sb.ToString());
-                    data = jsonData.ToObject<T>();
+                    data = (object)jsonData == null ? default(T) : jsonData.ToObject<T>();
                 }
             }
             return data;
