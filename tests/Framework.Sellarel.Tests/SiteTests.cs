@@ -21,11 +21,11 @@ namespace Framework.Sellarel.Tests
         public SiteTests()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "005_StaticResource")))
+            while (!Directory.Exists(Path.Combine(dir, "StaticResource")))
             {
                 dir = Path.GetDirectoryName(dir);
             }
-            root = Path.Combine(dir, "005_StaticResource", "src");
+            root = Path.Combine(dir, "StaticResource");
             folder = "test" + Guid.NewGuid().ToString("N");
             source = Path.Combine(root, "js", "src", folder);
             minFolder = Path.Combine(root, "js", "min", folder);
