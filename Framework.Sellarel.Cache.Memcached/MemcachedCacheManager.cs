@@ -22,11 +22,11 @@ namespace Framework.Sellarel.Cache.Memcached
 
         public bool Set(string key, object value, bool isAbsoluteExpire = true, int expireMinutes = 0)
         {
-            CasResult<object> casResult = new CasResult<object>();
+            CasResult<object> casResult;
             // Read the current CAS value first, so the store below fails if another writer changes
             // the entry between this read and the write.
             memcachedClient.TryGetWithCas(MergeKey(key), out casResult);
-            CasResult<bool> setResult = new CasResult<bool>();
+            CasResult<bool> setResult;
             // With expireMinutes of zero or less, no expiry is passed, whichever mode is chosen.
             if (isAbsoluteExpire)
             {
@@ -65,15 +65,13 @@ namespace Framework.Sellarel.Cache.Memcached
 
         public bool HasKey(string key)
         {
-            object obj = new object();
+            object obj;
             return memcachedClient.TryGet(MergeKey(key), out obj);
         }
 
         public object Remove(string key)
         {
-            object obj = new object();
-            // TryGet always assigns obj through its out parameter, so the initial object is never
-            // returned.
+            object obj;
             var hasKey = memcachedClient.TryGet(MergeKey(key), out obj);
             if (hasKey)
             {

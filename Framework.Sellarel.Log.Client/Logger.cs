@@ -27,7 +27,7 @@ namespace Framework.Sellarel.Log.Client
             //获取本机IP
             IPHostEntry IpEntry = Dns.GetHostEntry(Dns.GetHostName());
             // Takes the first IPv4 address only; a host with only IPv6 addresses logs an empty IP.
-            IPAddress IpAddress = IpEntry.AddressList.FirstOrDefault((IPAddress i) => i.AddressFamily == AddressFamily.InterNetwork);
+            IPAddress IpAddress = IpEntry.AddressList.FirstOrDefault(i => i.AddressFamily == AddressFamily.InterNetwork);
             localIpAddress = (IpAddress == null) ? string.Empty : IpAddress.ToString();
 
             //获取AppID

@@ -20,7 +20,7 @@ namespace StaticResource
         {
             if (context.Request["src"] != null)
             {
-                var src = context.Request["src"].ToString();
+                var src = context.Request["src"];
                 var mergeStr = GetJs(GetSrcs(src), context);
                 SaveJs(mergeStr, src, context);
                 return mergeStr;
@@ -43,7 +43,7 @@ namespace StaticResource
 
         private void SaveJs(string str, string fileName, HttpContext context)
         {
-            var fold = context.Request["fold"] == null ? "min" : context.Request["fold"].ToString();
+            var fold = context.Request["fold"] == null ? "min" : context.Request["fold"];
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("{0}/{1}/{2}.js", jsFactoryFold, fold, fileName.Replace("/", "-").Replace(".js", ""));
             StreamWriter sw = new StreamWriter(GetScriptPath(context.Server.MapPath(builder.ToString())), false, Encoding.UTF8);

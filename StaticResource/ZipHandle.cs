@@ -52,7 +52,7 @@ namespace StaticResource
                         string strJscript = File.ReadAllText(filePaths[i], encode);
                         JavaScriptCompressor jsCompressor = new JavaScriptCompressor(strJscript, false, encode, System.Globalization.CultureInfo.CurrentCulture);
                         var cJs = jsCompressor.Compress(false, true, true, int.MaxValue);
-                        SaveJs(cJs, (filePaths[i]).Replace(origin, target));
+                        SaveJs(cJs, filePaths[i].Replace(origin, target));
                         detailBuilder.AppendFormat(itemInfoTemplate, HttpUtility.JavaScriptStringEncode(filePaths[i]), strJscript.Length, cJs.Length);
                         successNo++;
                     }

@@ -25,7 +25,7 @@ namespace StaticResource
         {
             if (context.Request["filePath"] != null)
             {
-                var filePath = context.Request["filePath"].ToString().Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+                var filePath = context.Request["filePath"].Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
                 var targetPath = filePath.Replace(src, min).Replace(srcM, minM);
                 if (context.Request["mode"] != null)
                 {
@@ -51,8 +51,8 @@ namespace StaticResource
         {
             string strJscript = File.ReadAllText(GetScriptPath(origin), encode);
             JavaScriptCompressor jsCompressor = new JavaScriptCompressor(strJscript, false, encode, System.Globalization.CultureInfo.CurrentCulture);
-            var reduceVar = MODE == 3 || MODE == 4 ? true : false;
-            var optBool = MODE == 1 || MODE == 3 ? true : false;
+            var reduceVar = MODE == 3 || MODE == 4;
+            var optBool = MODE == 1 || MODE == 3;
             var cJs = jsCompressor.Compress(reduceVar, true, optBool, int.MaxValue);
             SaveJs(cJs, target);
         }

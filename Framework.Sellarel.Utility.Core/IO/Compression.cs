@@ -18,11 +18,8 @@ namespace Framework.Sellarel.Utility.Core.IO
         public static Stream GZipCompress(Object logs)
         {
 
-            // Serialized as JSON first; the dynamic string picks the UTF8 GetBytes(string)
-            // overload.
-            dynamic temp = JsonConvert.SerializeObject(logs);
-
-            byte[] source = Encoding.UTF8.GetBytes(temp);
+            // Serialized as JSON first.
+            byte[] source = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(logs));
 
             byte[] newBytes = null;
 
